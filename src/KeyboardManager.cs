@@ -612,6 +612,7 @@ public class KeyboardManager : MonoBehaviour
 
     private void OnExit(InputAction.CallbackContext obj)
     {
+        Application.Quit();
     }
 
 

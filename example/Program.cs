@@ -31,15 +31,15 @@ public class Scene
     {
         Engine.Reset();
         var scene = new Scene();
-        var field = new GameObject("InputField");
+        var field = new GameObject();
         scene.inputField = field.AddComponent<TMP_InputField>();
-        scene.inputField.textComponent = new GameObject("Text").AddComponent<TextMeshProUGUI>();
+        scene.inputField.textComponent = new GameObject().AddComponent<TextMeshProUGUI>();
         var textManager = field.AddComponent<TextManager>();
         for (int i = 0; i < 9; i++)
         {
-            var key = new GameObject("Key" + i);
+            var key = new GameObject();
             key.AddComponent<Image>();
-            var label = new GameObject("Label");
+            var label = new GameObject();
             label.transform.parent = key.transform;
             label.AddComponent<TextMeshProUGUI>();
             scene.keys.Add(key);
@@ -47,29 +47,29 @@ public class Scene
         for (int i = 0; i < 5; i++)
         {
             // The tab labels read as the scene holds them until the first tab change.
-            scene.tabsText.Add(new GameObject("Tab" + i).AddComponent<TextMeshProUGUI>());
+            scene.tabsText.Add(new GameObject().AddComponent<TextMeshProUGUI>());
             scene.tabsText[i].text = i % 2 == 0 ? "abc" : "123";
         }
         for (int i = 0; i < 10; i++)
         {
-            scene.buttons.Add(new GameObject("Button" + i).AddComponent<Image>());
+            scene.buttons.Add(new GameObject().AddComponent<Image>());
         }
         for (int i = 0; i < 5; i++)
         {
-            scene.dpad.Add(new GameObject("Dpad" + i).AddComponent<Image>());
+            scene.dpad.Add(new GameObject().AddComponent<Image>());
             scene.dpad[i].gameObject.SetActive(i == 0);
         }
         for (int i = 0; i < 4; i++)
         {
-            scene.capitals.Add(new GameObject("Capitals" + i));
+            scene.capitals.Add(new GameObject());
             scene.capitals[i].SetActive(i % 2 == 0);
         }
-        var keyboard = new GameObject("Keyboard");
+        var keyboard = new GameObject();
         keyboard.SetActive(false);
         var manager = keyboard.AddComponent<KeyboardManager>();
         var fields = new Dictionary<string, object>
         {
-            { "cursor", new GameObject("Cursor") }, { "keys", scene.keys }, { "textManager", textManager },
+            { "cursor", new GameObject() }, { "keys", scene.keys }, { "textManager", textManager },
             { "tabsText", scene.tabsText }, { "buttons", scene.buttons }, { "dpad", scene.dpad }, { "capitals", scene.capitals }
         };
         foreach (var serialized in fields)

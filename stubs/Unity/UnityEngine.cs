@@ -25,13 +25,10 @@ namespace UnityEngine
     {
         readonly List<Component> components = new List<Component>();
 
-        public GameObject(string name = "GameObject")
+        public GameObject()
         {
-            this.name = name;
             transform = new Transform { gameObject = this };
         }
-
-        public string name;
 
         public Transform transform { get; }
 

@@ -22,6 +22,7 @@ public class Scene
     public readonly List<Image> buttons = new List<Image>();
     public readonly List<Image> dpad = new List<Image>();
     public readonly List<GameObject> capitals = new List<GameObject>();
+    public GameObject keyboard;
 
     /// <summary>
     /// Builds the scene's objects as a scene load would, replacing any scene before it: the
@@ -64,7 +65,7 @@ public class Scene
             scene.capitals.Add(new GameObject());
             scene.capitals[i].SetActive(i % 2 == 0);
         }
-        var keyboard = new GameObject();
+        var keyboard = scene.keyboard = new GameObject();
         keyboard.SetActive(false);
         var manager = keyboard.AddComponent<KeyboardManager>();
         var fields = new Dictionary<string, object>

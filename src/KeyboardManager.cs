@@ -209,6 +209,42 @@ public class KeyboardManager : MonoBehaviour
         caretMove.Disable();
         scroll.Disable();
 
+        controls.Keyboard.KeyPress.started -= OnKeyPressed;
+        controls.Keyboard.Backspace.started -= OnBackspace;
+        controls.Keyboard.Space.started -= OnSpace;
+        controls.Keyboard.Exit.started -= OnExit;
+        controls.Keyboard.Indent.started -= OnIndent;
+        controls.Keyboard.Enter.started -= OnEnter;
+        controls.Keyboard.Shift.started -= OnShift;
+        controls.Keyboard.CAPSLOCK.performed -= OnCapsLock;
+        controls.Keyboard.LeftStage.started -= OnLeftStage;
+        controls.Keyboard.LeftStage.canceled -= OnLeftStageReleased;
+        controls.Keyboard.RightStage.started -= OnRightStage;
+        controls.Keyboard.RightStage.canceled -= OnRightStageReleased;
+        controls.Keyboard.LeftTab.started -= OnLeftTab;
+        controls.Keyboard.LeftTab.canceled -= OnLeftTabReleased;
+        controls.Keyboard.RightTab.started -= OnRightTab;
+        controls.Keyboard.RightTab.canceled -= OnRightTabReleased;
+
+        controls.Keyboard.CaretDownHold.performed -= OnCaretDownHeld;
+        controls.Keyboard.CaretDownHold.canceled -= OnCaretDownReleased;
+        controls.Keyboard.CaretLeftHold.performed -= OnCaretLeftHeld;
+        controls.Keyboard.CaretLeftHold.canceled -= OnCaretLeftReleased;
+        controls.Keyboard.CaretUpHold.performed -= OnCaretUpHeld;
+        controls.Keyboard.CaretUpHold.canceled -= OnCaretUpReleased;
+        controls.Keyboard.CaretRightHold.performed -= OnCaretRightHeld;
+        controls.Keyboard.CaretRightHold.canceled -= OnCaretRightReleased;
+        controls.Keyboard.KeyPressHold.performed -= OnKeyPressedHeld;
+        controls.Keyboard.KeyPressHold.canceled -= OnKeyPressedReleased;
+        controls.Keyboard.BackspaceHold.performed -= OnBackspaceHeld;
+        controls.Keyboard.BackspaceHold.canceled -= OnBackspaceReleased;
+        controls.Keyboard.SpaceHold.performed -= OnSpaceHeld;
+        controls.Keyboard.SpaceHold.canceled -= OnSpaceReleased;
+        controls.Keyboard.IndentHold.performed -= OnIndentHeld;
+        controls.Keyboard.IndentHold.canceled -= OnIndentReleased;
+        controls.Keyboard.EnterHold.performed -= OnEnterHeld;
+        controls.Keyboard.EnterHold.canceled -= OnEnterReleased;
+
         controls.Keyboard.KeyPress.Disable();
         controls.Keyboard.Backspace.Disable();
         controls.Keyboard.Space.Disable();

@@ -74,6 +74,11 @@ public class KeyboardTests
             old = key;
         }
         Assert.Equal("cthseroan", Text);
+        // Hiding and showing the panel leaves one handler per press.
+        scene.keyboard.SetActive(false);
+        scene.keyboard.SetActive(true);
+        Tap("buttonSouth");
+        Assert.Equal("cthseroann", Text);
     }
 
     [Fact]

@@ -903,6 +903,6 @@ public class KeyboardManager : MonoBehaviour
     /// </summary>
     public static int Modulo(int a, int b)
     {
-        return a - b * Mathf.FloorToInt((float)a / (float)b);
+        return a - b * Mathf.FloorToInt((float)a / b);
     }
 }

@@ -177,34 +177,34 @@ public class TextManager : MonoBehaviour
         {
             inputField.Select();
         }
-        int tempCaret = CaretDownHandling();
+        int newCaret = CaretDownHandling();
         if (shift)
         {
             int other;
             // Both positions lie before Focus, so Focus stays fixed; in the next branch the caret
             // jumps past Focus, which then becomes the anchor.
-            if (Caret < Focus && tempCaret < Focus)
+            if (Caret < Focus && newCaret < Focus)
             {
                 other = Focus;
-                Caret = tempCaret;
+                Caret = newCaret;
                 Focus = other;
             }
             else if(Caret < Focus)
             {
                 other = Focus;
-                Caret = tempCaret;
+                Caret = newCaret;
                 Anchor = other;
             }
             else
             {
                 other = Anchor;
-                Caret = tempCaret;
+                Caret = newCaret;
                 Anchor = other;
             }
         }
         else
         {
-            Caret = tempCaret;
+            Caret = newCaret;
         }
         inputField.ForceLabelUpdate();
     }
@@ -215,33 +215,33 @@ public class TextManager : MonoBehaviour
         {
             inputField.Select();
         }
-        int tempCaret = CaretUpHandling();
+        int newCaret = CaretUpHandling();
         if (shift)
         {
             int other;
             // Mirror of CaretDown: the anchor stays fixed unless the caret crosses it.
-            if (Caret > Anchor && tempCaret > Anchor)
+            if (Caret > Anchor && newCaret > Anchor)
             {
                 other = Anchor;
-                Caret = tempCaret;
+                Caret = newCaret;
                 Anchor = other;
             }
             else if (Caret > Anchor)
             {
                 other = Anchor;
-                Caret = tempCaret;
+                Caret = newCaret;
                 Focus = other;
             }
             else
             {
                 other = Focus;
-                Caret = tempCaret;
+                Caret = newCaret;
                 Focus = other;
             }
         }
         else
         {
-            Caret = tempCaret;
+            Caret = newCaret;
         }
         inputField.ForceLabelUpdate();
     }
@@ -251,27 +251,27 @@ public class TextManager : MonoBehaviour
         // Reads layout data for the character at the caret, so the text mesh must already be laid
         // out for the current text.
         var characterInfo = inputField.textComponent.textInfo.characterInfo[Caret];
-        var lineInfo = characterInfo.lineNumber;
+        var lineNumber = characterInfo.lineNumber;
         // On the last line the caret stays where it is.
-        if (lineInfo + 1 >= inputField.textComponent.textInfo.lineCount)
+        if (lineNumber + 1 >= inputField.textComponent.textInfo.lineCount)
         {
             return Caret;
         }
-        var upperCharacterLastPosition = inputField.textComponent.textInfo.lineInfo[lineInfo + 1].lastCharacterIndex;
+        var lowerCharacterLastPosition = inputField.textComponent.textInfo.lineInfo[lineNumber + 1].lastCharacterIndex;
         // Start above any real distance so the first character that misses the caret's x still
         // becomes the nearest candidate.
         var currentDistance = 32767f;
-        float divide = 0;
+        float correctRatio = 0;
         var correctIndex = -1;
         // The line's last character is never tested, so a short next line can end at its last
         // index without checking it.
-        for (int i = inputField.textComponent.textInfo.lineInfo[lineInfo + 1].firstCharacterIndex; i < upperCharacterLastPosition; i++)
+        for (int i = inputField.textComponent.textInfo.lineInfo[lineNumber + 1].firstCharacterIndex; i < lowerCharacterLastPosition; i++)
         {
-            var upperCharacterLine = inputField.textComponent.textInfo.characterInfo[i];
-            var result = characterInfo.origin - upperCharacterLine.origin;
+            var lowerCharacterLine = inputField.textComponent.textInfo.characterInfo[i];
+            var offset = characterInfo.origin - lowerCharacterLine.origin;
             // Ratio is the caret's x as a fraction of this character's width; a value in 0..1
             // means the caret falls inside the glyph.
-            float ratio = result / (upperCharacterLine.xAdvance - upperCharacterLine.origin);
+            float ratio = offset / (lowerCharacterLine.xAdvance - lowerCharacterLine.origin);
             if (ratio >= 0 && ratio <= 1)
             {
                 // Left half of the glyph puts the caret before it, right half after it; e.g. ratio
@@ -284,12 +284,12 @@ public class TextManager : MonoBehaviour
             }
             else
             {
-                result = Mathf.Abs(result);
-                if (result < currentDistance)
+                offset = Mathf.Abs(offset);
+                if (offset < currentDistance)
                 {
                     correctIndex = i;
-                    currentDistance = result;
-                    divide = ratio;
+                    currentDistance = offset;
+                    correctRatio = ratio;
                 }
             }
         }
@@ -297,9 +297,9 @@ public class TextManager : MonoBehaviour
         // at its last index.
         if (correctIndex == -1)
         {
-            return upperCharacterLastPosition;
+            return lowerCharacterLastPosition;
         }
-        if (divide < .5f)
+        if (correctRatio < .5f)
         {
             return correctIndex;
         }
@@ -309,23 +309,23 @@ public class TextManager : MonoBehaviour
     private int CaretUpHandling()
     {
         var characterInfo = inputField.textComponent.textInfo.characterInfo[Caret];
-        var lineInfo = characterInfo.lineNumber;
+        var lineNumber = characterInfo.lineNumber;
         // On the first line the caret stays where it is.
-        if (lineInfo - 1 < 0)
+        if (lineNumber - 1 < 0)
         {
             return Caret;
         }
         // The line above ends one index before the current line starts, so this is the previous
         // line's end.
-        var upperCharacterLastPosition = inputField.textComponent.textInfo.lineInfo[lineInfo].firstCharacterIndex - 1;
+        var upperCharacterLastPosition = inputField.textComponent.textInfo.lineInfo[lineNumber].firstCharacterIndex - 1;
         var currentDistance = 32767f;
-        float divide = 0;
+        float correctRatio = 0;
         var correctIndex = -1;
-        for (int i = inputField.textComponent.textInfo.lineInfo[lineInfo - 1].firstCharacterIndex; i < upperCharacterLastPosition; i++)
+        for (int i = inputField.textComponent.textInfo.lineInfo[lineNumber - 1].firstCharacterIndex; i < upperCharacterLastPosition; i++)
         {            
             var upperCharacterLine = inputField.textComponent.textInfo.characterInfo[i];            
-            var result = characterInfo.origin - upperCharacterLine.origin;
-            float ratio = result / (upperCharacterLine.xAdvance - upperCharacterLine.origin);
+            var offset = characterInfo.origin - upperCharacterLine.origin;
+            float ratio = offset / (upperCharacterLine.xAdvance - upperCharacterLine.origin);
             if(ratio >= 0 && ratio <= 1)
             {
                 if(ratio < 0.5f)
@@ -336,12 +336,12 @@ public class TextManager : MonoBehaviour
             }
             else
             {
-                result = Mathf.Abs(result);
-                if (result < currentDistance)
+                offset = Mathf.Abs(offset);
+                if (offset < currentDistance)
                 {
                     correctIndex = i;
-                    currentDistance = result;
-                    divide = ratio;
+                    currentDistance = offset;
+                    correctRatio = ratio;
                 }
             }
         }
@@ -349,7 +349,7 @@ public class TextManager : MonoBehaviour
         {
             return upperCharacterLastPosition;
         }
-        if(divide < .5f)
+        if(correctRatio < .5f)
         {
             return correctIndex;
         }
